@@ -1,0 +1,36 @@
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using Microsoft.Extensions.DependencyInjection;
+using PlaybackPresent.ViewModels;
+using MainWindow = PlaybackPresent.MainWindow;
+
+namespace PlaybackPresent;
+
+public class App : Avalonia.Application
+{
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    /// <summary>
+    /// Creates the main window after the framework is ready. Under a classic desktop lifetime, the
+    /// lifetime shows it; otherwise it is shown here.
+    /// </summary>
+    public override void OnFrameworkInitializationCompleted()
+    {
+        base.OnFrameworkInitializationCompleted();
+        
+        var window = new MainWindow();
+        
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = window;
+        }
+        else
+        {
+            // Without a desktop lifetime nothing else shows the window.
+            window.Show();
+        }
+    }
+}
