@@ -1,17 +1,18 @@
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
+using PlaybackPresent.Settings;
 using PlaybackPresent.ViewModels;
 using MainWindow = PlaybackPresent.MainWindow;
 
 namespace PlaybackPresent;
 
-public class App : Avalonia.Application
+public partial class App : Avalonia.Application
 {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
+    /// <summary>
+    /// The one view model that the main window and the settings window share.
+    /// </summary>
+    public static MainWindowViewModel MainWindowViewModel { get; } = new() { SettingsProperties = SettingsManager.Current };
 
     /// <summary>
     /// Creates the main window after the framework is ready. Under a classic desktop lifetime, the

@@ -50,6 +50,41 @@ public partial class MainWindow
         var dummy = LoadAlbumArtAsync(ourSession);
     }
 
+    /// <summary>
+    /// The steps in which a bar moves to a new height; global to all spectrum controls.
+    /// </summary>
+    public static int BarAnimationSteps { get; set; } = 15;
+
+    private SpectrumDebouncer SpectrumDebouncer => Spectrum.Debouncer;
+
+    private int _lastBarCountForAggregator;
+    private readonly SpectrumRenderer _customSpectrumRenderer = new();
+
+    private void InitializeHeatmapService()
+    {
+        _heatmapService ??= new HeatmapSpectrumService();
+        _heatmapService.Enabled = SettingsManager.Current.HeatmapEnabled;
+    }
+
+    private void UpdateSpectrumBarCount() => Spectrum.BarCount = _lastBarCountForAggregator;
+
+    /// <summary>
+    /// Rebuilds the aggregator when the FFT size alone changed (LoadSettings rebuilds it for a new
+    /// bar count).
+    /// </summary>
+    private void UpdateSpectrumFftBandwidth()
+    {
+        int fftSize = SettingsManager.Current.FftSize ?? 4096;
+        if (_fft != null && _fft.FftSize != fftSize)
+            _fft.SetNewFftAggregator(fftSize: fftSize, bars: _lastBarCountForAggregator);
+    }
+
+    private void TransferSettingsToSpectrumRenderer()
+    {
+        _customSpectrumRenderer.Load(SettingsManager.Current);
+        Spectrum.Renderer = _customSpectrumRenderer;
+    }
+
     #region Smooth Gradient Updates
     
     // Animation system for media canvas gradient colors

@@ -88,6 +88,9 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
+        DataContext = _nowPlaying;
+        SettingsManager.Current.PropertyChanged += OnSettingsChanged;
+        _fadeTimer.Tick += (_, _) => AutoHide();
         // Window state changes arrive only through PropertyChanged, so they are filtered to
         // WindowStateProperty.
         PropertyChanged += (_, e) =>
@@ -314,7 +317,14 @@ public partial class MainWindow : Window
         if (_settingsWindow == null || _settingsWindow.IsLoaded == false)
         {
             // A closed settings window is no longer loaded, so a new one replaces it.
-            _settingsWindow = new PlaybackPresenterSettings();
+            // The window edits the settings the main window reads, within this screen's size.
+            var screen = (Screens.ScreenFromWindow(this) ?? Screens.Primary)?.Bounds;
+            if (screen is { } bounds)
+            {
+                SettingsManager.Current.ScreenWidth = SettingsManager.Current.SliderMaxValue = bounds.Width;
+                SettingsManager.Current.ScreenHeight = bounds.Height;
+            }
+            _settingsWindow = new PlaybackPresenterSettings(SettingsManager.Current);
             // Opens at the main window's right edge, at the same top position.
             _settingsWindow.Position = new PixelPoint(Position.X + (int)Bounds.Width, Position.Y);
 
@@ -339,6 +349,13 @@ public partial class MainWindow : Window
         _spectrumRightAnimTarget = -SpectrumBar.Width - 1;
         
         // Load all of the settings objects
+        SpectrumBorder.IsVisible = SettingsManager.Current.AudioSpectrumEnabled;
+        _fullModeWidth = SettingsManager.Current.WindowWidth;
+        _fullModeLeft = SettingsManager.Current.WindowPosX ?? -1;
+        _fullModeTop = SettingsManager.Current.WindowPosY ?? -1;
+        _customBackgroundColor = Color.TryParse(SettingsManager.Current.MediaBackgroundColor ?? "", out var background) ? background : null;
+        _customHighlightColor = Color.TryParse(SettingsManager.Current.MediaHighlightColor ?? "", out var highlight) ? highlight : null;
+        RestartAutoHideTimer();
         
         // Handle the debouncer stuff
         SpectrumDebouncer.Smoothing = SettingsManager.Current.SpectrumSmoothing;
@@ -384,7 +401,7 @@ public partial class MainWindow : Window
         SpectrumBorder.Opacity = SettingsManager.Current.SpectrumAlpha / 100.0;
         
         // Set this value scaled to the spectrum fft bandwidth for consistency
-        double widthScale = SettingsManager.Current.SpectrumBarCount ?? 31.41 / 31.41;
+        double widthScale = SettingsManager.Current.SpectrumBarCount / 31.41;
         SpectrumBorder.BorderThickness = new Thickness(SettingsManager.Current.SpectrumBorderWidth * widthScale ?? 15);
         
 
@@ -414,13 +431,12 @@ public partial class MainWindow : Window
             if (ourSession == null)
             {
                 MediaCanvas.Opacity = 0; // Hide the background regardless of animation settings
-                // This early return skips everything below it: spectrum opacity, corner smoothing,
-                // player mode and the renderer transfer.
-                return; 
             }
-            
-            MediaCanvas.IsVisible = true; // Always true here to allow a "static" gradient with 0 animation speed
-            ApplyMediaCanvasVisualStateFromSettings();
+            else
+            {
+                MediaCanvas.IsVisible = true; // Always true here to allow a "static" gradient with 0 animation speed
+                ApplyMediaCanvasVisualStateFromSettings();
+            }
         }
 
         Spectrum.Opacity = SettingsManager.Current.SpectrumAlpha / 100.0;

@@ -15,7 +15,8 @@ internal class Program
     // Avalonia configuration, don't remove; also used by visual designer.
     public static AppBuilder BuildAvaloniaApp() => AppBuilder
         .Configure<App>()
-        .UseWin32()    // Win32 backend (good for Windows)
+        .UsePlatformDetect()
+        .WithInterFont()
         .UseSkia()     // Skia rendering backend
         .LogToTrace()  // Logging
         .With(new SkiaOptions

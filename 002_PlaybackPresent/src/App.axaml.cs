@@ -1,6 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
 using Avalonia.Styling;
 
 using Avalonia.Platform;
@@ -12,10 +12,12 @@ namespace PlaybackPresent;
 /// Application root that installs a Fluent theme with red accent and dark-maroon chrome, then opens
 /// the main window on desktop.
 /// </summary>
-public class App : Application
+public partial class App : Application
 {
     public override void Initialize()
-    {       
+    {
+        AvaloniaXamlLoader.Load(this);
+
         // These resource keys override the theme's defaults, so controls reading them pick up the
         // red and maroon colours.
         var fluentTheme = new FluentTheme()
@@ -38,16 +40,5 @@ public class App : Application
         // Forces the dark variant so the dark chrome colours match instead of following the system
         // setting.
         this.RequestedThemeVariant = ThemeVariant.Dark;
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        // Only a classic desktop lifetime gets a main window; other lifetimes start with none.
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            desktop.MainWindow = new MainWindow();
-        }
-
-        base.OnFrameworkInitializationCompleted();
     }
 }
