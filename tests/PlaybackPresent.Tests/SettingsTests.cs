@@ -46,6 +46,7 @@ public class SettingsTests
         Assert.Equal(Colors.Red, stop.GradientStopColor);
         stop.ColorHex = "#FF0000FF";
         Assert.Equal(Colors.Blue, stop.GradientStopColor);
+        Assert.Equal("#FF0000FF", stop.ColorHex);
     }
 
     [AvaloniaFact]

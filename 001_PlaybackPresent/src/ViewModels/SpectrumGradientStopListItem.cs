@@ -22,7 +22,7 @@ public partial class SpectrumGradientStopListItem : ObservableObject
     /// </summary>
     public string ColorHex
     {
-        get => GradientStopColor.ToString();
+        get => $"#{GradientStopColor.ToUInt32():X8}";
         set
         {
             if (Color.TryParse(value, out var color)) GradientStopColor = color;
