@@ -182,6 +182,7 @@ public partial class MainWindow : Window
         // Set initial canvas visual settings
         UpdateSpectrumBarCount();
         UpdateSpectrumFftBandwidth();
+        UpdateSpectrumWindowHeightScale();
     }
     
     
