@@ -12,9 +12,9 @@ public sealed class LoopbackFftAnalyzer : IDisposable
     private readonly LoopbackRecorder _recorder;
     private FftAggregator? _aggregator;
 
-    public LoopbackFftAnalyzer(LoopbackRecorder? recorder = null)
+    public LoopbackFftAnalyzer()
     {
-        _recorder = recorder ?? new LoopbackRecorder();
+        _recorder = new LoopbackRecorder();
         _recorder.SamplesAvailable += OnSamples;
         _recorder.Start();
     }

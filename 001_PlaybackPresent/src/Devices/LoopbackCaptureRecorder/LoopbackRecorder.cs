@@ -12,9 +12,9 @@ public sealed class LoopbackRecorder : IDisposable
 {
     private readonly IWaveIn _capture;
 
-    public LoopbackRecorder(IWaveIn? capture = null)
+    public LoopbackRecorder()
     {
-        _capture = capture ?? (OperatingSystem.IsWindows() ? new WasapiLoopbackCapture() : new WavLoopbackCapture());
+        _capture = OperatingSystem.IsWindows() ? new WasapiLoopbackCapture() : new WavLoopbackCapture();
         _capture.DataAvailable += OnDataAvailable;
     }
 
