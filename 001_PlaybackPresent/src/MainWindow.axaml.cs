@@ -39,10 +39,10 @@ public partial class MainWindow : Window
     private string? _lastArtSignature;
     private LoopbackFftAnalyzer? _fft;
     /// <summary>
-    /// Holds SpectrumSensitivity / 100 (150 gives 1.5). The previous value is handed to Spectrum
+    /// Holds SpectrumSensitivity / 100, at least 0.25 (150 gives 1.5). The previous value is handed to Spectrum
     /// when it changes.
     /// </summary>
-    private double _barHeightScale = 100.0; // Multiplier for easier maintenance or for animations
+    private double _barHeightScale = 1.0; // Multiplier for easier maintenance or for animations
     
     // Heatmap service for audio spectrum visualization
     private HeatmapSpectrumService? _heatmapService;
@@ -466,11 +466,11 @@ public partial class MainWindow : Window
         // The previous scale is read before the field is overwritten, so the spectrum can rescale
         // from old to new.
         double prevScale = _barHeightScale;
-        double scale = _barHeightScale = SettingsManager.Current.SpectrumSensitivity / 100.0;
+        double scale = SettingsManager.Current.SpectrumSensitivity / 100.0;
         
-        // The clamp applies only to the value passed on. For example, sensitivity 10 stores 0.1 in
-        // _barHeightScale but passes 0.25.
+        // The clamped value is both stored and passed on, so the next change rescales from it.
         if (scale < 0.25) scale = 0.25;
+        _barHeightScale = scale;
 
         Spectrum.GlobalMultiplierChange(prevScale, scale);
     }

@@ -21,6 +21,12 @@ public class AppTests
         Assert.Equal(PlayerMode.Full, SettingsManager.Current.PlayerMode);
         Assert.Equal(1952, Find<Border>("MediaCanvas").Width);
         Assert.True(Find<DockPanel>("NowPlaying").IsVisible);
+
+        // Applied with no media session: border scaled by bar count / 31.41, corners smoothed.
+        var settings = SettingsManager.Current;
+        Assert.Equal((double)settings.SpectrumBorderWidth! * settings.SpectrumBarCount / 31.41,
+            Find<Border>("SpectrumBorder").BorderThickness.Left, 3);
+        Assert.True(Find<SpectrumControl>("Spectrum").EnableBarCornerSmoothing);
     }
 
     [AvaloniaFact]
