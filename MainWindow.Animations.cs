@@ -27,7 +27,7 @@ public partial class MainWindow
     #endregion
 
     #region Player modes
-    private bool _isToggled; // mini mode is on
+    private bool _isMiniOn;
     private bool _isZenOn;
 
     /// <summary>
@@ -44,7 +44,7 @@ public partial class MainWindow
                 ZenOn();
                 break;
             default:
-                _isToggled = false;
+                _isMiniOn = false;
                 LeaveZen();
                 PlaceMediaCanvas(_fullModeWidth, _fullModeHeight);
                 break;
@@ -56,9 +56,9 @@ public partial class MainWindow
     /// </summary>
     private void SetMiniCanvas()
     {
-        _isToggled = true;
+        _isMiniOn = true;
         LeaveZen();
-        PlaceMediaCanvas(MinWidth, MinHeight);
+        PlaceMediaCanvas(MiniModeWidth, MiniModeHeight);
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public partial class MainWindow
     /// </summary>
     private void ZenOn()
     {
-        _isToggled = false;
+        _isMiniOn = false;
         _isZenOn = _pendingZenOverlayRestore = true;
         PlaceMediaCanvas(_fullModeWidth, _fullModeHeight);
         SetMediaDetailsVisible(false);

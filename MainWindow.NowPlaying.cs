@@ -76,7 +76,7 @@ public partial class MainWindow
             }
 
             RestartAutoHideTimer();
-            PassOutSamples();
+            LoadCurrentAlbumArt();
         });
     }
 

@@ -36,7 +36,7 @@ public partial class MainWindow
     /// <summary>
     /// Starts loading the album art of the current session, if there is one
     /// </summary>
-    private void PassOutSamples()
+    private void LoadCurrentAlbumArt()
     {
         // Capturing the field keeps the null check and the load on the same session, even if a
         // session change replaces the field.

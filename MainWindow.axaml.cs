@@ -476,12 +476,8 @@ public partial class MainWindow : Window
     }
 
     
-    /// <summary>
-    /// These constants hide the inherited Window.MinWidth and MinHeight inside this class. Plain
-    /// MinWidth here means 800, not the window property.
-    /// </summary>
-    private const double MinWidth = 800; // Mini mode size
-    private const double MinHeight = 110;
+    private const double MiniModeWidth = 800;
+    private const double MiniModeHeight = 110;
     private bool _pendingZenOverlayRestore;
     
     /// <summary>
@@ -501,7 +497,7 @@ public partial class MainWindow : Window
                 WindowState = WindowState.Maximized;
                 
                 // Are we in mini/normal mode?
-                if (_isToggled)
+                if (_isMiniOn)
                 {
                     SetMiniCanvas();
                 }
