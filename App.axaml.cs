@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
 using PlaybackPresent.Settings;
 using PlaybackPresent.ViewModels;
-using MainWindow = PlaybackPresent.MainWindow;
 
 namespace PlaybackPresent;
 

@@ -47,7 +47,7 @@ public partial class MainWindow
         }
 
         // The task is discarded. The art loads without blocking the caller.
-        var dummy = LoadAlbumArtAsync(ourSession);
+        _ = LoadAlbumArtAsync(ourSession);
     }
 
     /// <summary>
@@ -106,6 +106,6 @@ public partial class MainWindow
     private TimeSpan _mediaColorAnimDuration = TimeSpan.FromMilliseconds(600); // Same duration as bar colors
     
     #endregion
-}
 
-#endregion
+    #endregion
+}

@@ -23,8 +23,6 @@ using PlaybackPresent.Settings;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PlaybackPresent.Spectrum.HeatMap;
-using Double = System.Double;
-using MediaPlaybackStatus = PlaybackPresent.ViewModels.PlaybackStatus;
 using Vector = Avalonia.Vector;
 
 namespace PlaybackPresent;
@@ -193,7 +191,7 @@ public partial class MainWindow : Window
     {
         base.OnUnloaded(e);
         
-        // STMC disposal
+        // SMTC disposal
         if (_smtc != null)
         {
             // Detaching stops the manager from calling into this window after unload.
@@ -443,8 +441,7 @@ public partial class MainWindow : Window
         Spectrum.Opacity = SettingsManager.Current.SpectrumAlpha / 100.0;
         Spectrum.ClipToBounds = true;
         
-        if (SettingsManager.Current.SpectrumSmoothCorners == true) Spectrum.EnableBarCornerSmoothing = true;
-        else Spectrum.EnableBarCornerSmoothing = false;
+        Spectrum.EnableBarCornerSmoothing = SettingsManager.Current.SpectrumSmoothCorners == true;
         
         // Load PlayerMode settings
         if (SettingsManager.Current.PlayerMode == null)
